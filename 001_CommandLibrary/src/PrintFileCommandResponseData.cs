@@ -1,0 +1,15 @@
+using Newtonsoft.Json;
+using PrintLibrary;
+
+namespace CommandLibrary
+{
+    /// <summary>
+    /// Has no properties; it serializes as an empty object.
+    /// </summary>
+    public class PrintFileCommandResponseData : CommandResponseData
+    {
+        public PrintFileCommandResponseData()
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SocketLibrary
+{
+    /// <summary>
+    /// Signature for MessageReceived, raised for packets outside file mode.
+    /// </summary>
+    public delegate void MessageReceivedHandler(MessageReceivedEventArgs args);
+}
