@@ -24,6 +24,7 @@ namespace PrintLibrary
         /// <param name="copiesCount">The number of copies</param>
         /// <param name="border">The border attributes</param>
         /// <param name="margin">The margin</param>
-        void PrintFile(string fileName, string printerName, string paperSize, int copiesCount, PrintBorder border, PrintMargin margin);
+        /// <param name="useRotatedImage">Whether a landscape image is turned to portrait</param>
+        void PrintFile(string fileName, string printerName, string paperSize, int copiesCount, PrintBorder border, PrintMargin margin, bool useRotatedImage);
     }
 }

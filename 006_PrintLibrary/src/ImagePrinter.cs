@@ -32,7 +32,7 @@ namespace PrintLibrary
         public event PrintEndedHandler PrintEnded = delegate (PrintEndedEventArgs e) { };
         public event PrintStartedHandler PrintStarted = delegate (PrintStartedEventArgs e) { };
 
-        public void PrintFile(string fileName, string printerName, string paperSize, int copiesCount, PrintBorder border, PrintMargin margin)
+        public void PrintFile(string fileName, string printerName, string paperSize, int copiesCount, PrintBorder border, PrintMargin margin, bool useRotatedImage)
         {
             try
             {
@@ -75,7 +75,7 @@ namespace PrintLibrary
                         // between print calls.
                         using (Image image = Image.FromFile(fileName))
                         {
-                            DrawImage(image, printDocument.DefaultPageSettings.PrintableArea, args.Graphics, border, margin);
+                            DrawImage(image, printDocument.DefaultPageSettings.PrintableArea, args.Graphics, border, margin, useRotatedImage);
                         }
                     };
                     printDocument.PrintPage += eventPage;
@@ -109,11 +109,11 @@ namespace PrintLibrary
             }
         }
 
-        private void DrawImage(Image image, RectangleF printableArea, Graphics graphics, PrintBorder border, PrintMargin margin)
+        private void DrawImage(Image image, RectangleF printableArea, Graphics graphics, PrintBorder border, PrintMargin margin, bool useRotatedImage)
         {
-            // Landscape images are turned to portrait to fit the page; square images are left as
-            // they are.
-            if (image.Width > image.Height)
+            // For printers that take the turned image, landscape images are turned to portrait to
+            // fit the page; square images are left as they are.
+            if (useRotatedImage && image.Width > image.Height)
             {
                 image.RotateFlip(RotateFlipType.Rotate90FlipNone);
             }

@@ -1,0 +1,69 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using ImageProcessLibrary;
+using PrintLibrary;
+using Xunit;
+
+namespace Tests
+{
+    public class PrintTests
+    {
+        private static readonly string Printer = new PrinterManager().GetInstalledNames()[0];
+
+        [Fact]
+        public void PrinterManagerReadsTheCupsQueue()
+        {
+            using (var printerManager = new PrinterManager())
+            {
+                Assert.Contains(Printer, printerManager.GetInstalledNames());
+                Assert.Contains("A4", printerManager.GetPageSizeNames(Printer));
+
+                PrinterStatus status = printerManager.GetStatus(Printer);
+                Assert.Equal(Printer, status.FullName);
+                Assert.False(status.IsPaused);
+                Assert.False(status.IsInError);
+
+                Exception e = Assert.ThrowsAny<Exception>(() => printerManager.GetStatus("NoSuchPrinter"));
+                Assert.Equal("PrinterException", e.GetType().Name);
+            }
+        }
+
+        [Fact]
+        public void PrintFileRejectsBadFilesAndPaperSizes()
+        {
+            string missing = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
+            string empty = Path.GetTempFileName();
+            string photo = Path.GetTempFileName();
+            using (var bitmap = new Bitmap(40, 20))
+            {
+                bitmap.Save(photo, ImageFormat.Png);
+            }
+            var printer = new ImagePrinter();
+
+            Exception e = Assert.ThrowsAny<Exception>(() => printer.PrintFile(missing, Printer, "A4", 1, null, null, false));
+            Assert.Equal("PrintException", e.GetType().Name);
+            Assert.Equal($"The file \"{missing}\" does not exist.", e.Message);
+            Assert.Equal($"The file \"{empty}\" does not exist.", Assert.ThrowsAny<Exception>(() => printer.PrintFile(empty, Printer, "A4", 1, null, null, false)).Message);
+            Assert.Equal("The paper size \"Nope\" is invalid.", Assert.ThrowsAny<Exception>(() => printer.PrintFile(photo, Printer, "Nope", 1, null, null, false)).Message);
+        }
+
+        [Fact]
+        public void ResizeKeepsTheAspectRatioInsideTheBox()
+        {
+            var processor = new ImageProcessor();
+            using (var wide = new Bitmap(400, 200))
+            using (var tall = new Bitmap(200, 400))
+            using (Image wideResized = processor.Resize(wide, 100, 100))
+            using (Image tallResized = processor.Resize(tall, 100, 80))
+            using (Image stretched = processor.Resize(wide, 100, 100, false))
+            {
+                Assert.Equal(new Size(100, 50), wideResized.Size);
+                Assert.Equal(new Size(40, 80), tallResized.Size);
+                Assert.Equal(new Size(100, 100), stretched.Size);
+                Assert.Equal(new Size(400, 200), wide.Size);
+            }
+        }
+    }
+}
