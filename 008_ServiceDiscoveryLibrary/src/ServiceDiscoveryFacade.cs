@@ -107,7 +107,7 @@ namespace ServiceDiscoveryLibrary
 
         /// <summary>
         /// Copies the browse result into this library's Service type, so subscribers need no
-        /// Zeroconf types.
+        /// Zeroconf types, then resolves the service.
         /// </summary>
         private void OnServiceAdded(object o, ServiceBrowseEventArgs args)
         {
@@ -117,6 +117,9 @@ namespace ServiceDiscoveryLibrary
                 ReplyDomain = args.Service.ReplyDomain,
                 ServiceType = args.Service.RegType
             }));
+
+            args.Service.Resolved += OnServiceResolved;
+            args.Service.Resolve();
         }
 
         private void OnServiceRemoved(object o, ServiceBrowseEventArgs args)
@@ -129,7 +132,7 @@ namespace ServiceDiscoveryLibrary
             }));
         }
 
-        private void OnServiceResolved(object o, ServiceResolvedEventArgs args)
+        private void OnServiceResolved(object o, ArkaneSystems.Arkane.Zeroconf.ServiceResolvedEventArgs args)
         {
             var svc = o as IResolvableService;
             ServiceResolved(new ServiceResolvedEventArgs(new ResolvedService
