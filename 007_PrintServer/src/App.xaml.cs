@@ -104,6 +104,7 @@ namespace PrintServer
         [STAThread]
         public static void Main()
         {
+            XmlConfigurator.Configure();
             App app = new App();
             app.Run();
         }
