@@ -20,7 +20,7 @@ namespace Tests
             Environment.SetEnvironmentVariable("SIMPLETCP_LISTEN_ADDRESS", "127.0.0.1");
         }
 
-        internal static int FreePort()
+        private static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -29,7 +29,7 @@ namespace Tests
             return port;
         }
 
-        internal static T Wait<T>(Func<T> value) where T : class
+        private static T Wait<T>(Func<T> value) where T : class
         {
             for (int i = 0; i < 200 && value() == null; i++)
             {
