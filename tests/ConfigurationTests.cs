@@ -27,8 +27,8 @@ namespace Tests
         {
             var configuration = new Configuration();
             Assert.True(configuration.useRotatedImage("pdf"));
-            Assert.True(configuration.useRotatedImage("Canon"));
-            Assert.False(configuration.useRotatedImage("Selphy"));
+            Assert.True(configuration.useRotatedImage("Acme"));
+            Assert.False(configuration.useRotatedImage("Photo"));
             Assert.False(configuration.useRotatedImage("PDF2"));
             Assert.True(configuration.useRotatedImage(""));
             Assert.Throws<NullReferenceException>(() => configuration.useRotatedImage(null));

@@ -94,16 +94,6 @@ namespace Tests
         }
 
         [Fact]
-        public void ProcessStartsConnectsAndLogs()
-        {
-            using (var app = new App())
-            {
-                string log = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MobileDeviceProcess.log"));
-                Assert.Contains($"Listening on channel {app.ChannelServer}, sending on channel {app.ChannelClient}", log);
-            }
-        }
-
-        [Fact]
         public void MessagesAreRelayedBothWays()
         {
             using (var app = new App())

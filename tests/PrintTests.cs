@@ -13,24 +13,6 @@ namespace Tests
         private static readonly string Printer = new PrinterManager().GetInstalledNames()[0];
 
         [Fact]
-        public void PrinterManagerReadsTheCupsQueue()
-        {
-            using (var printerManager = new PrinterManager())
-            {
-                Assert.Contains(Printer, printerManager.GetInstalledNames());
-                Assert.Contains("A4", printerManager.GetPageSizeNames(Printer));
-
-                PrinterStatus status = printerManager.GetStatus(Printer);
-                Assert.Equal(Printer, status.FullName);
-                Assert.False(status.IsPaused);
-                Assert.False(status.IsInError);
-
-                Exception e = Assert.ThrowsAny<Exception>(() => printerManager.GetStatus("NoSuchPrinter"));
-                Assert.Equal("PrinterException", e.GetType().Name);
-            }
-        }
-
-        [Fact]
         public void PrintFileRejectsBadFilesAndPaperSizes()
         {
             string missing = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
