@@ -92,8 +92,8 @@ namespace Tests
             PrintFileCommandArgs printFile = PrintFileCommandArgs.FromPrintCommandArgs(print, "/tmp/a.png");
             Assert.Equal("/tmp/a.png", printFile.FileName);
             Assert.Equal(new object[] { 2, "P", "A4", 4, 3, true, true }, new object[] { printFile.CopiesCount, printFile.PrinterName, printFile.PageSize, printFile.Margin.Top, printFile.Border.Width, printFile.IsPrintable, printFile.ShowSlideshow });
-            Assert.Equal("010", printFile.EventName);
-            Assert.False(printFile.Print);
+            Assert.Equal("E1", printFile.EventName);
+            Assert.True(printFile.Print);
 
             PrintFileCommandArgs parsed;
             Assert.True(factory.IsPrintFileCommand("PRINT_FILE " + Newtonsoft.Json.JsonConvert.SerializeObject(printFile), out parsed));

@@ -143,11 +143,15 @@ namespace Tests
             listener.Start();
             var messages = new BlockingCollection<string>();
             var errors = new BlockingCollection<string>();
+            var files = new BlockingCollection<string>();
+            var connected = new BlockingCollection<string>();
 
             var controller = new MobileDeviceController();
             controller.MessageReceived += args => messages.Add(args.Message);
             controller.ErrorOccurred += args => errors.Add(args.Message);
+            controller.FileReceived += args => files.Add(args.FileName);
             controller.Initialize((ushort)((IPEndPoint)listener.LocalEndpoint).Port);
+            MobileDeviceFacade.Instance.DeviceConnected += args => connected.Add(args.Udid);
             using (TcpClient app = listener.AcceptTcpClient())
             {
                 MobileDeviceFacade facade = MobileDeviceFacade.Instance;
@@ -169,6 +173,14 @@ namespace Tests
                 Assert.True(messages.TryTake(out message, TimeSpan.FromSeconds(20)));
                 Assert.Equal("ECHO {}", message);
 
+                // The app stops after 1000 of the photo's 5000 bytes.
+                NetworkStream stream = app.GetStream();
+                stream.ReadTimeout = 20000;
+                byte[] print = Encoding.UTF8.GetBytes("PRINT {\"length\":5000,\"imageType\":\"png\"}");
+                stream.Write(print, 0, print.Length);
+                stream.Read(new byte[100], 0, 100);
+                stream.Write(new byte[1000], 0, 1000);
+
                 var disconnected = new BlockingCollection<string>();
                 facade.DeviceDisconnected += args => disconnected.Add(args.Udid);
                 app.Close();
@@ -182,6 +194,14 @@ namespace Tests
                 Assert.Equal("0000-a", udid);
                 Assert.False(controller.IsConnected);
                 Assert.Equal("Not connected.", Assert.Throws<MobileDeviceException>(() => facade.SendMessage("hi")).Message);
+
+                // Disposed while the receive loop waits for its next turn; the errors and files are
+                // all in once it has ended.
+                controller.Dispose();
+                Thread.Sleep(1000);
+                Assert.Equal(new[] { "Could not receive message: Could not receive: UnknownError" }, errors.ToArray());
+                Assert.Empty(files);
+                Assert.Equal(new[] { "0000-a" }, connected.ToArray());
             }
             listener.Stop();
         }

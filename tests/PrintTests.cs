@@ -2,6 +2,8 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using ImageProcessLibrary;
 using PrintLibrary;
 using Xunit;
@@ -29,6 +31,27 @@ namespace Tests
             Assert.Equal($"The file \"{missing}\" does not exist.", e.Message);
             Assert.Equal($"The file \"{empty}\" does not exist.", Assert.ThrowsAny<Exception>(() => printer.PrintFile(empty, Printer, "A4", 1, null, null, false)).Message);
             Assert.Equal("The paper size \"Nope\" is invalid.", Assert.ThrowsAny<Exception>(() => printer.PrintFile(photo, Printer, "Nope", 1, null, null, false)).Message);
+        }
+
+        [Fact]
+        public void BorderFramesTheImage()
+        {
+            var border = Newtonsoft.Json.JsonConvert.DeserializeObject<PrintBorder>("{\"red\":255,\"width\":10}");
+            using (var photo = new Bitmap(100, 100))
+            using (var page = new Bitmap(100, 100))
+            {
+                using (Graphics graphics = Graphics.FromImage(photo))
+                {
+                    graphics.Clear(Color.Blue);
+                }
+                using (Graphics graphics = Graphics.FromImage(page))
+                {
+                    graphics.Clear(Color.White);
+                    typeof(ImagePrinter).GetMethod("DrawImage", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Invoke(new ImagePrinter(), new object[] { photo, new RectangleF(0, 0, 100, 100), graphics, border, null, false });
+                }
+                Assert.Equal(new[] { Color.Red, Color.Blue, Color.Blue, Color.Red }.Select(color => color.ToArgb()), new[] { 5, 15, 85, 95 }.Select(p => page.GetPixel(p, p).ToArgb()));
+            }
         }
 
         [Fact]

@@ -23,12 +23,16 @@ namespace Tests
         }
 
         [Fact]
-        public void RegisteringANameTwiceThrows()
+        public void RegisteringANameTwiceThrowsUntilItIsDisposed()
         {
             using (var serviceDiscovery = new ServiceDiscoveryFacade())
             {
                 serviceDiscovery.RegisterService("Gallery", 8081);
                 Assert.Equal("Could not register service: NameConflict", Assert.Throws<ServiceDiscoveryException>(() => serviceDiscovery.RegisterService("Gallery", 8082)).Message);
+            }
+            using (var serviceDiscovery = new ServiceDiscoveryFacade())
+            {
+                serviceDiscovery.RegisterService("Gallery", 8082);
             }
         }
     }

@@ -88,6 +88,10 @@ namespace Tests
                 socketFacade.SendError += args => sendError = args.Message;
                 socketFacade.ReceiveError += args => receiveError = args.Message;
 
+                var busy = new TcpListener(IPAddress.Loopback, 0);
+                busy.Start();
+                Assert.Throws<SocketLibrary.SocketException>(() => socketFacade.StartServer(((IPEndPoint)busy.LocalEndpoint).Port));
+                busy.Stop();
                 socketFacade.SendMessage("hello");
                 Assert.Equal("The server is not started.", sendError);
                 socketFacade.ReceiveFile(Path.GetTempFileName(), 10);

@@ -90,14 +90,14 @@ namespace CommandLibrary
         }
 
         /// <summary>
-        /// Copies only the shared layout and printer fields. EventName is not copied, so it reads
-        /// "010". Print is not copied either, so it stays false. Name, ImageType and Length are
-        /// dropped.
+        /// Copies the shared event, layout, printer and print fields. Name, ImageType and Length
+        /// are dropped.
         /// </summary>
         public static PrintFileCommandArgs FromPrintCommandArgs(PrintCommandArgs printCommandArgs, string fileName)
         {
             return new PrintFileCommandArgs()
             {
+                EventName = printCommandArgs.EventName,
                 Border = printCommandArgs.Border,
                 CopiesCount = printCommandArgs.CopiesCount,
                 FileName = fileName,
@@ -105,7 +105,8 @@ namespace CommandLibrary
                 Margin = printCommandArgs.Margin,
                 PageSize = printCommandArgs.PageSize,
                 PrinterName = printCommandArgs.PrinterName,
-                ShowSlideshow = printCommandArgs.ShowSlideshow
+                ShowSlideshow = printCommandArgs.ShowSlideshow,
+                Print = printCommandArgs.Print
             };
         }
     }

@@ -116,6 +116,10 @@ namespace MobileDeviceLibrary
             {
                 try
                 {
+                    if (this.deviceHandle != null)
+                    {
+                        this.deviceHandle.Dispose();
+                    }
                     iDeviceError r = this.deviceApi.idevice_new(out this.deviceHandle, udid);
                     r.ThrowOnError();
 
@@ -161,9 +165,9 @@ namespace MobileDeviceLibrary
                     MobileDeviceFacade.instance.deviceApi = LibiMobileDevice.Instance.iDevice;
                     MobileDeviceFacade.instance.lockdownApi = LibiMobileDevice.Instance.Lockdown;
                     MobileDeviceFacade.instance.deviceApi.idevice_set_debug_level(2);
+                    MobileDeviceFacade.instance.port = port;
                     MobileDeviceFacade.instance.eventCallback = new iDeviceEventCallBack(MobileDeviceFacade.instance.EventCallback);
                     MobileDeviceFacade.instance.deviceApi.idevice_event_subscribe(MobileDeviceFacade.instance.eventCallback, IntPtr.Zero);
-                    MobileDeviceFacade.instance.port = port;
                 }
                 catch (Exception e)
                 {
@@ -190,7 +194,7 @@ namespace MobileDeviceLibrary
             try
             {
                 iDeviceError r = this.deviceApi.idevice_get_device_list(out deviceUDIDs, ref result);
-                if (r != iDeviceError.NoDevice && result == 0)
+                if (r == iDeviceError.NoDevice || result == 0)
                 {
                     return new string[0];
                 }
@@ -247,7 +251,7 @@ namespace MobileDeviceLibrary
         /// <summary>
         /// Overwrites localFileName and keeps receiving until at least fileLength bytes have
         /// arrived. FileChunkReceived fires for each non-empty chunk and FileReceived fires at the
-        /// end. Errors raise MessageReceiveError instead of being thrown.
+        /// end. Errors raise MessageReceiveError instead of being thrown, and end the receive.
         /// </summary>
         public void ReceiveFile(string localFileName, uint fileLength)
         {
@@ -267,7 +271,10 @@ namespace MobileDeviceLibrary
                         iDeviceError r = this.deviceApi.idevice_connection_receive(this.connection, buffer, MaximumLengthMessage, ref bytesRead);
                         if (r != iDeviceError.Success)
                         {
+                            // A failed receive ends the file, which then stays short and is not
+                            // reported as received.
                             this.MessageReceiveError(new MessageReceiveErrorEventArgs(string.Format(MobileDeviceFacade.ErrorReceive, r.ToString())));
+                            return;
                         }
                         if (bytesRead != 0)
                         {
@@ -401,8 +408,12 @@ namespace MobileDeviceLibrary
                 case iDeviceEventType.Add:
                     // Only the first added device gets connected. Later Add events while connected
                     // only raise DeviceConnectionError.
+                    bool wasConnected = this.IsConnected();
                     this.Connect(devEvent.udidString);
-                    this.DeviceConnected(new DeviceConnectedEventArgs(devEvent.udidString));
+                    if (!wasConnected && this.IsConnected())
+                    {
+                        this.DeviceConnected(new DeviceConnectedEventArgs(devEvent.udidString));
+                    }
                     break;
                 case iDeviceEventType.Remove:
                     this.CloseConnection();

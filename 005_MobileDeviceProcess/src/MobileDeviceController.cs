@@ -195,8 +195,8 @@ namespace MobileDeviceProcess
                     // Set as background thread
                     Thread.CurrentThread.IsBackground = true;
 
-                    // Loop as long as we are connected
-                    while (mobileDeviceFacade.IsConnected())
+                    // Loop as long as we are connected and not disposed
+                    while (mobileDeviceFacade != null && mobileDeviceFacade.IsConnected())
                     {
                         try
                         {
@@ -218,11 +218,15 @@ namespace MobileDeviceProcess
                                     // Get temporary file name
                                     string localFileName = GetTemporaryFileName(args.ImageType);
 
-                                    // Receive file; blocks until all chunks are received
+                                    // Receive file; blocks until all chunks are received or
+                                    // the receive fails
                                     mobileDeviceFacade.ReceiveFile(localFileName, (uint)args.Length);
 
-                                    // Notify file received
-                                    FileReceived(new FileReceivedEventArgs(localFileName));
+                                    // Notify file received, unless a failed receive left it short
+                                    if (new FileInfo(localFileName).Length >= args.Length)
+                                    {
+                                        FileReceived(new FileReceivedEventArgs(localFileName));
+                                    }
                                 }
                             }
                         }

@@ -133,10 +133,6 @@ namespace PrintLibrary
                 if (x < 0) x = 0;
                 if (y < 0) y = 0;
 
-                // Subtracting the right and bottom margins shifts the image up and left by those
-                // amounts.
-                graphics.DrawImage(image, x - (margin == null ? 0 : margin.Right), y - (margin == null ? 0 : margin.Bottom), newImage.Width, newImage.Height);
-
                 // Draw the border (optional)
                 if (border != null)
                 {
@@ -149,6 +145,10 @@ namespace PrintLibrary
                         y = y + border.Width;
                     }
                 }
+
+                // Drawn inside the border. Subtracting the right and bottom margins shifts the
+                // image up and left by those amounts.
+                graphics.DrawImage(image, x - (margin == null ? 0 : margin.Right), y - (margin == null ? 0 : margin.Bottom), newImage.Width, newImage.Height);
             }
         }
 

@@ -17,9 +17,9 @@ namespace PrintLibrary
         {
             try
             {
-                // Asks for administrative access to the local print server, so the constructor
-                // fails with PrinterException when that access cannot be granted.
-                printServer = new PrintServer(PrintSystemDesiredAccess.AdministrateServer);
+                // Asks only for the right to list the local print server's queues, which is all
+                // the queries need; the constructor fails with PrinterException when it is refused.
+                printServer = new PrintServer(PrintSystemDesiredAccess.EnumerateServer);
             }
             catch (Exception e)
             {

@@ -22,8 +22,11 @@ namespace PrintServer
         {
             base.OnStartup(e);
 
-            // Ensure the slideshow images directory exists
-            CheckPathNameValid(new Configuration().PathNameSlideshow);
+            // Ensure the slideshow images directory exists; without it the app shuts down
+            if (!CheckPathNameValid(new Configuration().PathNameSlideshow))
+            {
+                return;
+            }
 
             // Ensure we are not running multiple instances of the application
             try
@@ -62,7 +65,7 @@ namespace PrintServer
             }
         }
 
-        private void CheckPathNameValid(string pathName)
+        private bool CheckPathNameValid(string pathName)
         {
             bool pathExists = false;
 
@@ -78,6 +81,7 @@ namespace PrintServer
                     MessageBoxButton.OK,
                     MessageBoxImage.Error);
                 Current.Shutdown();
+                return false;
             }
 
             if (!pathExists)
@@ -94,8 +98,10 @@ namespace PrintServer
                         MessageBoxButton.OK,
                         MessageBoxImage.Error);
                     Current.Shutdown();
+                    return false;
                 }
             }
+            return true;
         }
 
         /// <summary>

@@ -21,12 +21,15 @@ namespace PrintServer
 
         private void OnRendered(object sender, EventArgs args)
         {
-            DoChanges();
-            MessageBox.Show("We configured the local gallery folder for you.", "Continue", MessageBoxButton.OK);
+            // The gallery is reported as configured only when DoChanges got through.
+            if (DoChanges())
+            {
+                MessageBox.Show("We configured the local gallery folder for you.", "Continue", MessageBoxButton.OK);
+            }
             this.Close();
         }
 
-        private void DoChanges()
+        private bool DoChanges()
         {
             int step;
             int quantity;
@@ -37,7 +40,7 @@ namespace PrintServer
             if (!File.Exists(galleryZip))
             {
                 MessageBox.Show("The Gallery files are missing, please reinstall the application");
-                return;
+                return false;
             }
 
             if (!Directory.Exists(xamppDir))
@@ -53,7 +56,7 @@ namespace PrintServer
                 {
                     MessageBox.Show("The XAMPP app is missing, please reinstall the application");
                     this.Close();
-                    return;
+                    return false;
                 }
             }
 
@@ -105,8 +108,10 @@ namespace PrintServer
                 catch (Exception err)
                 {
                     MessageBox.Show("Error: " + err.Message);
+                    return false;
                 }
             }
+            return true;
         }
 
         public void UpdateLabelContent(Label label, string newContent)

@@ -237,6 +237,11 @@ namespace PrintServer
                     thread.Start();
                 }
 
+                if (serviceDiscoveryFacade != null)
+                {
+                    serviceDiscoveryFacade.Dispose();
+                }
+
                 if (mobileDeviceThread != null)
                 {
                     try
@@ -423,6 +428,8 @@ namespace PrintServer
         {
             if (print && isPrintable && !IsVideo(fileName))
             {
+                // This job's arguments, so that ending it never clears those of a later job
+                PrintCommandArgs jobCommandArgs = printCommandArgs;
                 new Thread(() =>
                 {
                     Thread.CurrentThread.IsBackground = true;
@@ -439,7 +446,7 @@ namespace PrintServer
                     }
                     finally
                     {
-                        printCommandArgs = null;
+                        Interlocked.CompareExchange(ref printCommandArgs, null, jobCommandArgs);
 
                         if (App.Instance != null)
                         {
@@ -524,7 +531,7 @@ namespace PrintServer
 
         private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            HandleUnhandledException(null);
+            HandleUnhandledException(e.ExceptionObject as Exception);
         }
 
         private void Dispatcher_UnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)

@@ -204,7 +204,8 @@ namespace PrintServer
                 }
                 ipAddress.Dispatcher.Invoke((Action)(() =>
                 {
-                    ipAddress.Text = ips.Substring(0, ips.LastIndexOf(" - "));
+                    // With no IPv4 address, it shows the same as with no network.
+                    ipAddress.Text = ips.Length == 0 ? "0.0.0.0" : ips.Substring(0, ips.LastIndexOf(" - "));
                 }));
                 // This stops the retry loop. The controller below is rebuilt on every successful
                 // detection, including each Refresh click.

@@ -41,12 +41,12 @@ namespace PrintServer
                 Directory.CreateDirectory(path);
             }
 
-            GenerateWifiQR(wifiname, wifipassword, path, "QR-Code1.jpg");
-            GenerateURLQR(url, null, path, "QR-Code2.jpg");
+            bool wifiGenerated = GenerateWifiQR(wifiname, wifipassword, path, "QR-Code1.jpg");
+            bool urlGenerated = GenerateURLQR(url, null, path, "QR-Code2.jpg");
 
-            // Generation failures return false silently. If one fails before its delete, a file
-            // left from an earlier run is shown instead.
-            if (File.Exists(path + "QR-Code1.jpg"))
+            // Generation failures return false silently. A code that failed is not shown, so a
+            // file left from an earlier run never stands in for it.
+            if (wifiGenerated && File.Exists(path + "QR-Code1.jpg"))
             {
                 imgQR1.Source = null;
                 ImageSource img = BitmapFromURI(new Uri(path + "QR-Code1.jpg"));
@@ -54,7 +54,7 @@ namespace PrintServer
                 img = null;
             }
 
-            if (File.Exists(path + "QR-Code2.jpg"))
+            if (urlGenerated && File.Exists(path + "QR-Code2.jpg"))
             {
                 imgQR2.Source = null;
                 ImageSource img = BitmapFromURI(new Uri(path + "QR-Code2.jpg"));

@@ -6,6 +6,7 @@ namespace ServiceDiscoveryLibrary
     public class ServiceDiscoveryFacade : IServiceDiscoveryFacade, IDisposable
     {
         private ServiceBrowser serviceBrowser;
+        private RegisterService registerService;
 
         /// <summary>
         /// Each event starts with an empty handler, so raising it needs no null check when nothing
@@ -76,6 +77,7 @@ namespace ServiceDiscoveryLibrary
                 // still reaches it.
                 svc.Response += OnRegisterServiceResponse;
                 svc.Register();
+                registerService = svc;
             }
             catch (ServiceDiscoveryException)
             {
@@ -89,8 +91,8 @@ namespace ServiceDiscoveryLibrary
         }
 
         /// <summary>
-        /// The browser is released only on the Dispose path; the finalizer passes false and touches
-        /// no other managed object.
+        /// The browser and the registration are released only on the Dispose path; the finalizer
+        /// passes false and touches no other managed object.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -101,6 +103,11 @@ namespace ServiceDiscoveryLibrary
                     serviceBrowser.Dispose();
                     // Clearing the field makes a second Dispose call a no-op.
                     serviceBrowser = null;
+                }
+                if (registerService != null)
+                {
+                    registerService.Dispose();
+                    registerService = null;
                 }
             }
         }

@@ -128,6 +128,8 @@ namespace SocketLibrary
                 }
                 catch (Exception e)
                 {
+                    // A server that did not start counts as stopped.
+                    socketServer = null;
                     throw SocketException.FromException(e);
                 }
             }

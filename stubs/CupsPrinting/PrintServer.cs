@@ -8,7 +8,7 @@ namespace System.Printing
 {
     public enum PrintSystemDesiredAccess
     {
-        AdministrateServer
+        EnumerateServer
     }
 
     /// <summary>

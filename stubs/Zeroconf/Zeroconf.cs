@@ -78,7 +78,7 @@ namespace ArkaneSystems.Arkane.Zeroconf
 
         public event ServiceBrowseEventHandler ServiceAdded;
         /// <summary>
-        /// No registered service goes away within the process, so this is never raised.
+        /// The stand-in does not report a registration that is disposed, so this is never raised.
         /// </summary>
         public event ServiceBrowseEventHandler ServiceRemoved
         {
@@ -120,9 +120,9 @@ namespace ArkaneSystems.Arkane.Zeroconf
 
     /// <summary>
     /// Register records the service and answers Response before it returns: NoError, or
-    /// NameConflict for a name already registered with that type.
+    /// NameConflict for a name already registered with that type. Dispose withdraws it.
     /// </summary>
-    public class RegisterService
+    public class RegisterService : IDisposable
     {
         internal static readonly List<RegisterService> Registered = new List<RegisterService>();
 
@@ -152,6 +152,14 @@ namespace ArkaneSystems.Arkane.Zeroconf
             foreach (ServiceBrowser browser in browsers ?? new ServiceBrowser[0])
             {
                 browser.Add(this);
+            }
+        }
+
+        public void Dispose()
+        {
+            lock (ServiceBrowser.Browsers)
+            {
+                Registered.Remove(this);
             }
         }
     }
