@@ -41,11 +41,11 @@ namespace PrintServer
             {
                 // Dispatcher.Invoke blocks until the UI thread applies the change, so worker
                 // threads can set this property.
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     imageTabControl.SelectedIndex = value ?
                         TabIndexImageAnimated : TabIndexImageStatic;
-                }));
+                });
             }
         }
 
@@ -129,7 +129,7 @@ namespace PrintServer
         {
             if (!string.IsNullOrEmpty(message))
             {
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     // Add message to text box
                     if (messageTextBox.Text.Length > 0)
@@ -138,7 +138,7 @@ namespace PrintServer
                     }
                     messageTextBox.Text += message + " (" + DateTime.Now.ToLongTimeString() + ")";
                     messageTextBox.ScrollToEnd();
-                }));
+                });
             }
         }
 
@@ -155,11 +155,11 @@ namespace PrintServer
         {
             // This thread is a foreground thread, so it keeps the process alive. Window_Closing
             // therefore ends it with Environment.Exit.
-            Thread eventThread = new Thread((System.Threading.ThreadStart)(() =>
+            Thread eventThread = new Thread(() =>
             {
                 ReadAddress(refresh);
                 Thread.Sleep(10000);
-            }));
+            });
             eventThread.Start();
         }
         /// <summary>
@@ -202,11 +202,11 @@ namespace PrintServer
                         ips += ip.ToString() + " - ";
                     }
                 }
-                ipAddress.Dispatcher.Invoke((Action)(() =>
+                ipAddress.Dispatcher.Invoke(() =>
                 {
                     // With no IPv4 address, it shows the same as with no network.
                     ipAddress.Text = ips.Length == 0 ? "0.0.0.0" : ips.Substring(0, ips.LastIndexOf(" - "));
-                }));
+                });
                 // This stops the retry loop. The controller below is rebuilt on every successful
                 // detection, including each Refresh click.
                 AddressFound = true;
@@ -214,23 +214,23 @@ namespace PrintServer
                 // Destroy MainController
                 // very important to destroy all event registrations
                 // and all references to it
-                ((App)App.Current).MainController.Dispose();
+                App.Instance.MainController.Dispose();
 
                 // Recreate MainController
                 // Use new configuration values from :
                 // the Configuration App instance
                 // and the new port and device number choice
-                ((App)App.Current).MainController = new MainController();
+                App.Instance.MainController = new MainController();
 
                 // Initialize new controller
-                ((App)App.Current).MainController.Initialize();
+                App.Instance.MainController.Initialize();
             }
             else
             {
-                ipAddress.Dispatcher.Invoke((Action)(() =>
+                ipAddress.Dispatcher.Invoke(() =>
                 {
                     ipAddress.Text = "0.0.0.0";
-                }));
+                });
                 // Keeps the startup retry loop running.
                 AddressFound = false;
             }
@@ -358,16 +358,16 @@ namespace PrintServer
                     // Destroy MainController
                     // very important to destroy all event registrations
                     // and all references to it
-                    ((App)App.Current).MainController.Dispose();
+                    App.Instance.MainController.Dispose();
 
                     // Recreate MainController
                     // Use new configuration values from :
                     // the Configuration App instance
                     // and the new port and device number choice
-                    ((App)App.Current).MainController = new MainController();
+                    App.Instance.MainController = new MainController();
 
                     // Initialize new controller
-                    ((App)App.Current).MainController.Initialize();
+                    App.Instance.MainController.Initialize();
                 }
             }
 
@@ -385,16 +385,16 @@ namespace PrintServer
                     // Destroy MainController
                     // very important to destroy all event registrations
                     // and all references to it
-                    ((App)App.Current).MainController.Dispose();
+                    App.Instance.MainController.Dispose();
 
                     // Recreate MainController
                     // Use new configuration values from :
                     // the Configuration App instance
                     // and the new port and device number choice
-                    ((App)App.Current).MainController = new MainController();
+                    App.Instance.MainController = new MainController();
 
                     // Initialize new controller
-                    ((App)App.Current).MainController.Initialize();
+                    App.Instance.MainController.Initialize();
                 }
             }
         }
@@ -411,16 +411,16 @@ namespace PrintServer
             // Destroy MainController
             // very important to destroy all event registrations
             // and all references to it
-            ((App)App.Current).MainController.Dispose();
+            App.Instance.MainController.Dispose();
 
             // Recreate MainController
             // Use new configuration values from :
             // the Configuration App instance
             // and the new port and device number choice
-            ((App)App.Current).MainController = new MainController();
+            App.Instance.MainController = new MainController();
 
             // Initialize new controller
-            ((App)App.Current).MainController.Initialize();
+            App.Instance.MainController.Initialize();
         }
 
         private void wifi_Click(object sender, RoutedEventArgs e)
@@ -433,16 +433,16 @@ namespace PrintServer
             // Destroy MainController
             // very important to destroy all event registrations
             // and all references to it
-            ((App)App.Current).MainController.Dispose();
+            App.Instance.MainController.Dispose();
 
             // Recreate MainController
             // Use new configuration values from :
             // the Configuration App instance
             // and the new port and device number choice
-            ((App)App.Current).MainController = new MainController();
+            App.Instance.MainController = new MainController();
 
             // Initialize new controller
-            ((App)App.Current).MainController.Initialize();
+            App.Instance.MainController.Initialize();
         }
         private void openQR_Click(object sender, RoutedEventArgs e)
         {
