@@ -69,7 +69,7 @@ namespace PrintLibrary
                         printDocument.DefaultPageSettings.PaperSize = GetPaperSize(printDocument, paperSize);
                     }
 
-                    PrintPageEventHandler eventPage = delegate (object sender, PrintPageEventArgs args)
+                    printDocument.PrintPage += delegate (object sender, PrintPageEventArgs args)
                     {
                         // The file is reopened for every page, so the image is never held open
                         // between print calls.
@@ -78,19 +78,16 @@ namespace PrintLibrary
                             DrawImage(image, printDocument.DefaultPageSettings.PrintableArea, args.Graphics, border, margin, useRotatedImage);
                         }
                     };
-                    printDocument.PrintPage += eventPage;
 
-                    PrintEventHandler eventBeginPrint = delegate (object sender, PrintEventArgs args)
+                    printDocument.BeginPrint += delegate (object sender, PrintEventArgs args)
                     {
                         PrintStarted(new PrintStartedEventArgs());
                     };
-                    printDocument.BeginPrint += eventBeginPrint;
 
-                    PrintEventHandler eventEndPrint = delegate (object sender, PrintEventArgs args)
+                    printDocument.EndPrint += delegate (object sender, PrintEventArgs args)
                     {
                         PrintEnded(new PrintEndedEventArgs());
                     };
-                    printDocument.EndPrint += eventEndPrint;
 
                     printDocument.Print();
                 }

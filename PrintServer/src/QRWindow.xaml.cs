@@ -48,29 +48,17 @@ namespace PrintServer
             // file left from an earlier run never stands in for it.
             if (wifiGenerated && File.Exists(path + "QR-Code1.jpg"))
             {
-                imgQR1.Source = null;
-                ImageSource img = BitmapFromURI(new Uri(path + "QR-Code1.jpg"));
-                imgQR1.Source = img;
-                img = null;
+                imgQR1.Source = BitmapFromURI(new Uri(path + "QR-Code1.jpg"));
             }
 
             if (urlGenerated && File.Exists(path + "QR-Code2.jpg"))
             {
-                imgQR2.Source = null;
-                ImageSource img = BitmapFromURI(new Uri(path + "QR-Code2.jpg"));
-                imgQR2.Source = img;
-                img = null;
+                imgQR2.Source = BitmapFromURI(new Uri(path + "QR-Code2.jpg"));
             }
 
             if (File.Exists(path + "Background.png"))
             {
-                Docker.Background = null;
-                ImageSource source = BitmapFromURI(new Uri(path + "Background.png"));
-                ImageBrush img = new ImageBrush();
-                img.ImageSource = source;
-                Docker.Background = img;
-                source = null;
-                img = null;
+                Docker.Background = new ImageBrush(BitmapFromURI(new Uri(path + "Background.png")));
             }
 
         }
