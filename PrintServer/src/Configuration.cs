@@ -208,12 +208,12 @@ namespace PrintServer
         }
 
         /// <summary>
-        /// Each comma-separated entry must start with printName, ignoring case. "PrinterA,PrinterB"
-        /// matches "printera" and also "Printer". Entries are not trimmed, so in "A, B" the second
-        /// entry is " B" and does not match "B". An empty printName matches any entry, and a null
-        /// printName throws.
+        /// Each comma-separated entry must start with printerName, ignoring case.
+        /// "PrinterA,PrinterB" matches "printera" and also "Printer". Entries are not trimmed, so in
+        /// "A, B" the second entry is " B" and does not match "B". An empty printerName matches any
+        /// entry, and a null printerName throws.
         /// </summary>
-        public bool useRotatedImage(string printName)
+        public bool useRotatedImage(string printerName)
         {
             string printers = ConfigurationManager.AppSettings["UseRotatedImage"];
 
@@ -221,7 +221,7 @@ namespace PrintServer
             {
                 foreach (string prt in printers.Split(','))
                 {
-                    if (prt.ToUpper().StartsWith(printName.ToUpper()))
+                    if (prt.ToUpper().StartsWith(printerName.ToUpper()))
                     {
                         return true;
                     }

@@ -155,12 +155,12 @@ namespace PrintServer
         {
             // This thread is a foreground thread, so it keeps the process alive. Window_Closing
             // therefore ends it with Environment.Exit.
-            Thread eventThread = new Thread(() =>
+            Thread addressThread = new Thread(() =>
             {
                 ReadAddress(refresh);
                 Thread.Sleep(10000);
             });
-            eventThread.Start();
+            addressThread.Start();
         }
         /// <summary>
         /// With refresh set, it tries every 30 seconds until AddressFound turns true. Otherwise it

@@ -97,10 +97,10 @@ namespace PrintServer
             try
             {
                 // A null querystring adds nothing. "A" with "id=3" gives "A?id=3".
-                var wifi = new PayloadGenerator.Url(url + (querystring != null ? "?" + querystring : ""));
+                var payload = new PayloadGenerator.Url(url + (querystring != null ? "?" + querystring : ""));
 
                 var qrGenerator = new QRCodeGenerator();
-                var qrCodeData = qrGenerator.CreateQrCode(wifi, QRCodeGenerator.ECCLevel.Q);
+                var qrCodeData = qrGenerator.CreateQrCode(payload, QRCodeGenerator.ECCLevel.Q);
                 var qrCode = new QRCode(qrCodeData);
                 using (System.Drawing.Bitmap qrCodeImage = qrCode.GetGraphic(20))
                 {
